@@ -25,14 +25,9 @@ namespace BepInEx
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public class BepInDependency : Attribute
     {
-        public enum DependencyFlags
-        {
-            HardDependency
-        }
+        public enum DependencyFlags { HardDependency }
 
-        public BepInDependency(string DependencyGUID, DependencyFlags Flags)
-        {
-        }
+        public BepInDependency(string DependencyGUID, DependencyFlags Flags) { }
     }
 }
 

@@ -9,12 +9,7 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using UnityEngine;
 
-public enum eDimensionIndex
-{
-    Reality,
-    Dimension_1,
-    Dimension_2
-}
+public enum eDimensionIndex { Reality, Dimension_1, Dimension_2 }
 
 public class ExpeditionData
 {
@@ -23,20 +18,12 @@ public class ExpeditionData
 
 public static class RundownManager
 {
-    public static ExpeditionData ActiveExpedition { get; set; } = new ExpeditionData();
+    public static ExpeditionData ActiveExpedition { get; } = new ExpeditionData();
 }
 
 namespace GameData
 {
-    public enum eLocalZoneIndex
-    {
-        Zone_0,
-        Zone_1,
-        Zone_2,
-        Zone_3,
-        Zone_4,
-        Zone_5
-    }
+    public enum eLocalZoneIndex { Zone_0, Zone_1, Zone_2, Zone_3, Zone_4 }
 
     public class ZoneData
     {
@@ -46,8 +33,7 @@ namespace GameData
     public class ActiveEnemyWaveData
     {
         public bool HasActiveEnemyWave;
-        public uint EnemyGroupInArea;
-        public uint EnemyGroupInfrontOfDoor;
+        public uint EnemyGroupInArea, EnemyGroupInfrontOfDoor;
         public int EnemyGroupsInArea;
     }
 
@@ -59,17 +45,12 @@ namespace GameData
 
 namespace Agents
 {
-    public enum AgentMode
-    {
-        Agressive
-    }
+    public enum AgentMode { Agressive }
 }
 
 namespace SNetwork
 {
-    public interface IReplicator
-    {
-    }
+    public interface IReplicator { }
 
     public static class SNet
     {
@@ -79,19 +60,17 @@ namespace SNetwork
 
 namespace AIGraph
 {
+    // A room 8 m square around its centre.
     public class AIG_CourseNode(Vector3 center)
     {
-        private const float HalfSize = 4f;
+        public Vector3 Center = center;
 
-        public Vector3 Center { get; } = center;
-
-        public Vector3 GetRandomPositionInside()
-            => Center + new Vector3((System.Random.Shared.NextSingle() * 2f - 1f) * HalfSize, 0f, (System.Random.Shared.NextSingle() * 2f - 1f) * HalfSize);
+        public Vector3 GetRandomPositionInside() => Center + new Vector3(System.Random.Shared.NextSingle() * 8f - 4f, 0f, System.Random.Shared.NextSingle() * 8f - 4f);
     }
 
     public class AIG_CoursePortal(Vector3 position)
     {
-        public Vector3 Position { get; } = position;
+        public Vector3 Position = position;
 
         public Vector3 DirectionTowardsNode(AIG_CourseNode node) => Vector3.Normalize(node.Center - Position);
     }
@@ -99,15 +78,9 @@ namespace AIGraph
 
 namespace Enemies
 {
-    public enum EnemyGroupType
-    {
-        Hibernate
-    }
+    public enum EnemyGroupType { Hibernate }
 
-    public enum eEnemyGroupSpawnType
-    {
-        RandomInArea
-    }
+    public enum eEnemyGroupSpawnType { RandomInArea }
 
     public record SpawnedEnemy(uint Id, AIG_CourseNode Room, Vector3 Position);
 
@@ -138,19 +111,9 @@ namespace Enemies
 
 namespace LevelGeneration
 {
-    public enum LG_LayerType
-    {
-        MainLayer,
-        SecondaryLayer,
-        ThirdLayer
-    }
+    public enum LG_LayerType { MainLayer, SecondaryLayer, ThirdLayer }
 
-    public enum eDoorStatus
-    {
-        Closed,
-        Open,
-        Open_Abnormal_Blood
-    }
+    public enum eDoorStatus { Closed, Open, Open_Abnormal_Blood }
 
     public struct pDoorState
     {
@@ -162,21 +125,13 @@ namespace LevelGeneration
         public AIG_CourseNode m_courseNode = courseNode;
     }
 
-    public class LG_Gate
+    // A doorway 4 m wide along x at position, between rooms centred 8 m behind and ahead of it on z.
+    public class LG_Gate(Vector3 position, eDimensionIndex dimensionIndex)
     {
-        public eDimensionIndex DimensionIndex { get; }
-        public LG_Area ProgressionSourceArea { get; }
-        public AIG_CoursePortal CoursePortal { get; }
-        private readonly LG_Area _otherArea;
-
-        // A 4 m wide doorway across x at position, between two rooms centred 8 m behind and ahead of it on z.
-        public LG_Gate(Vector3 position, eDimensionIndex dimensionIndex)
-        {
-            DimensionIndex = dimensionIndex;
-            CoursePortal = new AIG_CoursePortal(position);
-            ProgressionSourceArea = new LG_Area(new AIG_CourseNode(position - new Vector3(0f, 0f, 8f)));
-            _otherArea = new LG_Area(new AIG_CourseNode(position + new Vector3(0f, 0f, 8f)));
-        }
+        public eDimensionIndex DimensionIndex = dimensionIndex;
+        public AIG_CoursePortal CoursePortal = new AIG_CoursePortal(position);
+        public LG_Area ProgressionSourceArea = new LG_Area(new AIG_CourseNode(position - new Vector3(0f, 0f, 8f)));
+        private readonly LG_Area _otherArea = new LG_Area(new AIG_CourseNode(position + new Vector3(0f, 0f, 8f)));
 
         public LG_Area GetOppositeArea(LG_Area area) => area == ProgressionSourceArea ? _otherArea : ProgressionSourceArea;
 
@@ -184,23 +139,21 @@ namespace LevelGeneration
     }
 
     // The game's door interface, a class under Il2CppInterop.
-    public class iLG_Door_Core : Component
-    {
-    }
+    public class iLG_Door_Core : Component { }
 
     public class LG_SecurityDoor(eLocalZoneIndex zone, LG_LayerType layer) : iLG_Door_Core
     {
-        public ZoneData LinkedToZoneData { get; } = new ZoneData { LocalIndex = zone };
-        public LG_LayerType LinksToLayerType { get; } = layer;
-        public LG_Gate Gate { get; set; }
-        public ActiveEnemyWaveData ActiveEnemyWaveData { get; private set; }
+        public ZoneData LinkedToZoneData = new ZoneData { LocalIndex = zone };
+        public LG_LayerType LinksToLayerType = layer;
+        public LG_Gate Gate;
+        public ActiveEnemyWaveData ActiveEnemyWaveData;
 
         public void SetupActiveEnemyWaveData(ActiveEnemyWaveData data) => ActiveEnemyWaveData = data;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void OnSyncDoorStatusChange(pDoorState state, bool isRecall)
         {
-            if (state.status != eDoorStatus.Open_Abnormal_Blood || ActiveEnemyWaveData == null || !ActiveEnemyWaveData.HasActiveEnemyWave || !SNet.IsMaster || isRecall)
+            if (state.status != eDoorStatus.Open_Abnormal_Blood || ActiveEnemyWaveData is not { HasActiveEnemyWave: true } || !SNet.IsMaster || isRecall)
                 return;
             var room = Gate.GetOppositeArea(Gate.ProgressionSourceArea).m_courseNode;
             var group = new EnemyGroupDataBlock { persistentID = ActiveEnemyWaveData.EnemyGroupInArea };

@@ -27,16 +27,12 @@ public struct Vector3(float x, float y, float z)
     public override string ToString() => $"({x:0.0}, {y:0.0}, {z:0.0})";
 }
 
-public struct Quaternion
+// Only the direction that a rotation looks along.
+public struct Quaternion(Vector3 forward)
 {
-    public float x, y, z, w;
+    public Vector3 forward = forward;
 
-    public static Quaternion LookRotation(Vector3 forward, Vector3 upwards)
-    {
-        var world = System.Numerics.Matrix4x4.CreateWorld(default, new(-forward.x, -forward.y, -forward.z), new(upwards.x, upwards.y, upwards.z));
-        var q = System.Numerics.Quaternion.CreateFromRotationMatrix(world);
-        return new Quaternion { x = q.X, y = q.Y, z = q.Z, w = q.W };
-    }
+    public static Quaternion LookRotation(Vector3 forward, Vector3 upwards) => new Quaternion(Vector3.Normalize(forward));
 }
 
 public static class Mathf
