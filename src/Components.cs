@@ -162,6 +162,8 @@ public class BloodDoorPatcher
             int weightRoll = System.Random.Shared.Next(weightSum);
             foreach (var spawnWeight in spawnList.SpawnWeights)
             {
+                if (spawnWeight.Weight <= 0)
+                    continue;
                 weightRoll -= spawnWeight.Weight;
                 if (weightRoll < 0)
                 {
