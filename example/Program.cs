@@ -11,8 +11,6 @@ namespace Example;
 // Plays the host: the loader starts the plug-in, then the game builds each door named on the command line and opens it.
 public static class Program
 {
-    public const uint GameEnemyGroup = 30;
-
     public static int Main(string[] args)
     {
         if (args.Length < 2)
@@ -35,13 +33,13 @@ public static class Program
         return 0;
     }
 
-    // A door is <zone>:<layer>:<dimension>, with :<count> for one of the game's own blood doors with that many groups in its room.
+    // With :<count>, one of the game's own blood doors with that many of its groups in the room.
     public static LG_SecurityDoor BuildDoor(string spec, int index)
     {
         var parts = spec.Split(':');
         var door = new LG_SecurityDoor(Enum.Parse<eLocalZoneIndex>(parts[0]), Enum.Parse<LG_LayerType>(parts[1]));
         if (parts.Length > 3)
-            door.SetupActiveEnemyWaveData(new ActiveEnemyWaveData { HasActiveEnemyWave = true, EnemyGroupInArea = GameEnemyGroup, EnemyGroupsInArea = int.Parse(parts[3]) });
+            door.SetupActiveEnemyWaveData(new ActiveEnemyWaveData { HasActiveEnemyWave = true, EnemyGroupInArea = 30, EnemyGroupsInArea = int.Parse(parts[3]) });
         var gate = new LG_Gate(new Vector3(20f * index, 0f, 0f), Enum.Parse<eDimensionIndex>(parts[2]));
         new LG_BuildGateJob(gate, door).SetupDoor(new GameObject());
         return door;
@@ -49,7 +47,7 @@ public static class Program
 
     public static void OpenDoor(LG_SecurityDoor door)
     {
-        var status = door.ActiveEnemyWaveData != null && door.ActiveEnemyWaveData.HasActiveEnemyWave ? eDoorStatus.Open_Abnormal_Blood : eDoorStatus.Open;
+        var status = door.ActiveEnemyWaveData is { HasActiveEnemyWave: true } ? eDoorStatus.Open_Abnormal_Blood : eDoorStatus.Open;
         door.OnSyncDoorStatusChange(new pDoorState { status = status }, false);
     }
 }

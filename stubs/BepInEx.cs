@@ -9,7 +9,6 @@ using System.Reflection;
 
 namespace BepInEx
 {
-    [AttributeUsage(AttributeTargets.Class)]
     public class BepInPlugin : Attribute
     {
         public BepInPlugin(string GUID, string Name, string Version)
@@ -67,16 +66,14 @@ namespace BepInEx.Configuration
 
         public ConfigFile(string path)
         {
-            if (!File.Exists(path))
-                return;
             string section = "";
-            foreach (var line in File.ReadAllLines(path))
+            foreach (var line in File.Exists(path) ? File.ReadAllLines(path) : [])
             {
-                var text = line.Trim();
-                if (text.StartsWith('[') && text.EndsWith(']'))
-                    section = text[1..^1].Trim();
-                else if (!text.StartsWith('#') && text.Contains('='))
-                    _values[section + "\n" + text[..text.IndexOf('=')].Trim()] = text[(text.IndexOf('=') + 1)..].Trim();
+                var pair = line.Trim().Split('=', 2);
+                if (pair[0].StartsWith('['))
+                    section = pair[0].Trim('[', ']');
+                else if (pair.Length == 2 && !pair[0].StartsWith('#'))
+                    _values[section + "\n" + pair[0].Trim()] = pair[1].Trim();
             }
         }
 

@@ -113,7 +113,7 @@ namespace LevelGeneration
 {
     public enum LG_LayerType { MainLayer, SecondaryLayer, ThirdLayer }
 
-    public enum eDoorStatus { Closed, Open, Open_Abnormal_Blood }
+    public enum eDoorStatus { Open, Open_Abnormal_Blood }
 
     public struct pDoorState
     {

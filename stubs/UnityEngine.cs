@@ -4,18 +4,10 @@ using System;
 
 namespace UnityEngine;
 
-public struct Vector2(float x, float y)
-{
-    public float x = x;
-    public float y = y;
-}
+public record struct Vector2(float x, float y);
 
-public struct Vector3(float x, float y, float z)
+public record struct Vector3(float x, float y, float z)
 {
-    public float x = x;
-    public float y = y;
-    public float z = z;
-
     public static Vector3 up => new Vector3(0f, 1f, 0f);
     public float magnitude => MathF.Sqrt(x * x + y * y + z * z);
 
@@ -28,10 +20,8 @@ public struct Vector3(float x, float y, float z)
 }
 
 // Only the direction that a rotation looks along.
-public struct Quaternion(Vector3 forward)
+public record struct Quaternion(Vector3 forward)
 {
-    public Vector3 forward = forward;
-
     public static Quaternion LookRotation(Vector3 forward, Vector3 upwards) => new Quaternion(Vector3.Normalize(forward));
 }
 
@@ -52,9 +42,7 @@ public static class Random
     }
 }
 
-public class GameObject
-{
-}
+public class GameObject { }
 
 public class Transform
 {
