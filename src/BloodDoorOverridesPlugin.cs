@@ -6,6 +6,7 @@ using GTFO.API;
 using GTFOImprovedBloodDoors.Data;
 using HarmonyLib;
 using MTFO.API;
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
@@ -55,7 +56,7 @@ public class BloodDoorOverridesPlugin : BasePlugin
                         var bloodOverride = JsonSerializer.Deserialize<BloodDoorOverrideData>(File.ReadAllText(bloodDoorJson), GTFO.API.JSON.JsonSerializer.DefaultSerializerSettings);
                         OverrideDefinitions.Add(bloodOverride.LevelLayoutID, bloodOverride);
                     }
-                    catch (JsonException ex)
+                    catch (Exception ex)
                     {
                         Log.LogError($"Failed to read from file {bloodDoorJson}. {ex.Message}");
                     }

@@ -9,16 +9,10 @@ using System.Reflection;
 
 namespace BepInEx
 {
-    public class BepInPlugin : Attribute
+    public class BepInPlugin(string GUID, string Name, string Version) : Attribute
     {
-        public BepInPlugin(string GUID, string Name, string Version)
-        {
-            this.GUID = GUID;
-            this.Name = Name;
-        }
-
-        public string GUID { get; }
-        public string Name { get; }
+        public string GUID { get; } = GUID;
+        public string Name { get; } = Name;
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]

@@ -27,6 +27,8 @@ public class BloodDoorTests
         var overrides = Directory.CreateDirectory(Path.Combine(folder, BloodDoorOverridesPlugin.CUSTOM_SUBFOLDER)).FullName;
         File.Copy(Path.Combine(AppContext.BaseDirectory, "level_100.json"), Path.Combine(overrides, "level_100.json"));
         File.WriteAllText(Path.Combine(overrides, "broken.json"), "{ \"LevelLayoutID\": 300,");
+        File.WriteAllText(Path.Combine(overrides, "null.json"), "null");
+        File.Copy(Path.Combine(overrides, "level_100.json"), Path.Combine(overrides, "copy.json"));
         File.WriteAllText(Path.Combine(overrides, "level_200.json"), """
             { "LevelLayoutID": 200, "BloodDoorOverrides": [ { "LocalIndex": "Zone_1", "Layer": "MainLayer", "DimensionIndex": "Reality", "EnemiesOnDoor": { "SpawnWeights": [] },
               "EnemiesInRoom": { "SpawnMethod": "UseCount", "TotalCount": 3, "SpawnWeights": [ { "EnemyId": 1, "Weight": 0, "CostToSpawn": 1 },
