@@ -66,7 +66,7 @@ public class BloodDoorTests
     }
 
     [Fact]
-    public void LoadReadsEveryFileAndSkipsTheMalformedOne()
+    public void LoadReadsEveryFileAndSkipsTheBadOnes()
     {
         Assert.Contains("[Error:ImprovedBloodDoors] Failed to read from file", LoadLog);
         Assert.Contains("Loaded a total of 2 blood door overrides", LoadLog);
