@@ -14,7 +14,7 @@ using System.Text.Json;
 
 namespace GTFOImprovedBloodDoors;
 
-[BepInPlugin("dev.Fenvaren.gtfo.GTFOImprovedBloodDoors", MOD_NAME, VERSION)]
+[BepInPlugin(GUID, MOD_NAME, VERSION)]
 [BepInDependency("dev.gtfomodding.gtfo-api", BepInDependency.DependencyFlags.HardDependency)]
 [BepInDependency("com.dak.MTFO", BepInDependency.DependencyFlags.HardDependency)]
 public class BloodDoorOverridesPlugin : BasePlugin
