@@ -85,10 +85,10 @@ public class BloodDoorPatcher
         var doorSpawnPositions = new List<Vector3>();
         Vector3 doorSpawnBegin = baseSpawnPos - gateCrossingVec / 2f;
         int numSpawnPositions = Mathf.RoundToInt(gateCrossingVec.magnitude * 2f);
-        Vector3 vec6 = Vector3.Normalize(gateCrossingVec) * (gateCrossingVec.magnitude / (float)numSpawnPositions);
+        Vector3 doorSpawnStep = Vector3.Normalize(gateCrossingVec) * (gateCrossingVec.magnitude / numSpawnPositions);
         for (int i = 0; i < numSpawnPositions; i++)
         {
-            doorSpawnPositions.Add(doorSpawnBegin + (vec6 * i));
+            doorSpawnPositions.Add(doorSpawnBegin + (doorSpawnStep * i));
         }
 
         foreach (var enemyId in enemiesOnDoor)
